@@ -351,7 +351,6 @@ namespace 下载器
             // 
             this.downloadFileNameTextBox.Location = new System.Drawing.Point(100, 58);
             this.downloadFileNameTextBox.Name = "downloadFileNameTextBox";
-            this.downloadFileNameTextBox.PlaceholderText = "请输入包含后缀的名称，如 文件名.zip";
             this.downloadFileNameTextBox.Size = new System.Drawing.Size(228, 23);
             this.downloadFileNameTextBox.TabIndex = 21;
             this.downloadFileNameTextBox.TextChanged += new System.EventHandler(this.DownloadFileNameTextBox_TextChanged);
