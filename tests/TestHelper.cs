@@ -17,6 +17,10 @@ namespace 下载器.Tests
 
         public static string LogDir => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs");
 
+        // 解析服务替身提供文件的文件夹，由 .ci/run 启动替身时设置
+        public static string ParserFilesDir =>
+            Environment.GetEnvironmentVariable("PARSER_FILES_DIR") ?? throw new InvalidOperationException("未设置 PARSER_FILES_DIR");
+
         public static T Find<T>(Form form, string name) where T : Control
         {
             return (T)form.Controls.Find(name, true)[0];
