@@ -1235,7 +1235,7 @@ namespace 下载器
         /// still lets the second run. Both expect {"success": true, "data": {"directLink": "..."}}.
         /// Returns null when neither yields a non-empty link.
         /// </summary>
-        private async Task<ParseResult> ParseUrlWithQaiuService(string shareUrl)
+        internal static async Task<ParseResult> ParseUrlWithQaiuService(string shareUrl)
         {
             try
             {
