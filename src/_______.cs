@@ -435,7 +435,7 @@ namespace 下载器
             this.imageTipLabel.ForeColor = System.Drawing.Color.Gray;
             this.imageTipLabel.Location = new System.Drawing.Point(100, 110);
             this.imageTipLabel.Name = "imageTipLabel";
-            this.imageTipLabel.Size = new System.Drawing.Size(280, 15);
+            this.imageTipLabel.Size = new System.Drawing.Size(280, 18);
             this.imageTipLabel.TabIndex = 15;
             this.imageTipLabel.Text = "推荐图片尺寸：700x250像素";
             // 
