@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Windows.Forms;
 using Xunit;
@@ -8,18 +7,8 @@ namespace 下载器.Tests
     /// <summary>
     /// 测试链接（任务 2），经窗口自己的按钮处理程序与解析服务替身。
     /// </summary>
-    public class LinkTests : IDisposable
+    public class LinkTests
     {
-        public LinkTests()
-        {
-            File.Delete(TestHelper.GeneratorConfigPath);
-        }
-
-        public void Dispose()
-        {
-            File.Delete(TestHelper.GeneratorConfigPath);
-        }
-
         private static (Label label, Button generate) TestLink(string shareUrl)
         {
             TestHelper.UseFormsContext();
