@@ -533,6 +533,9 @@ namespace 下载器
         private void DownloadUrlTextBox_TextChanged(object sender, EventArgs e)
         {
             config.DownloadUrl = downloadUrlTextBox.Text;
+            // 链接已改动，需重新测试才能生成
+            testedDownloadUrl = null;
+            generateButton.Enabled = false;
         }
 
         private void WindowTitleTextBox_TextChanged(object sender, EventArgs e)
@@ -1161,7 +1164,8 @@ namespace 下载器
                         parseResultLabel.Text = $"链接解析成功({parseResult.Source})！下载测试通过，可以生成下载器";
                         parseResultLabel.ForeColor = System.Drawing.Color.Green;
                         testedDownloadUrl = parseResult.DirectUrl;
-                        generateButton.Enabled = true;
+                        // 测试期间链接被改动时，仍需重新测试
+                        generateButton.Enabled = downloadUrlTextBox.Text.Trim() == shareUrl;
                     }
                     else
                     {

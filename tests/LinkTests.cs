@@ -9,15 +9,20 @@ namespace 下载器.Tests
     /// </summary>
     public class LinkTests
     {
-        private static (Label label, Button generate) TestLink(string shareUrl)
+        private static (Label label, Button generate) TestLink(string shareUrl, string editedDuringTest = null)
         {
             TestHelper.UseFormsContext();
             var form = new 下载器配置窗口();
             form.Show();
-            TestHelper.Find<TextBox>(form, "downloadUrlTextBox").Text = shareUrl;
+            TextBox urlBox = TestHelper.Find<TextBox>(form, "downloadUrlTextBox");
+            urlBox.Text = shareUrl;
             Button parse = TestHelper.Find<Button>(form, "parseUrlButton");
             parse.PerformClick();
             Assert.False(parse.Enabled);
+            if (editedDuringTest != null)
+            {
+                urlBox.Text = editedDuringTest;
+            }
             TestHelper.PumpUntil(() => parse.Enabled);
             return (TestHelper.Find<Label>(form, "parseResultLabel"), TestHelper.Find<Button>(form, "generateButton"));
         }
@@ -31,6 +36,21 @@ namespace 下载器.Tests
 
             Assert.Contains("下载测试通过", label.Text);
             Assert.True(generate.Enabled);
+
+            // 测试通过后改动链接，需重新测试才能生成
+            TestHelper.Find<TextBox>(generate.FindForm(), "downloadUrlTextBox").Text = "http://share.example/s/other.zip";
+            Assert.False(generate.Enabled);
+        }
+
+        [Fact]
+        public void LinkEditedDuringTestLeavesGenerateDisabled()
+        {
+            File.WriteAllBytes(Path.Combine(TestHelper.ParserFilesDir, "link-test.zip"), new byte[] { 1, 2, 3 });
+
+            var (label, generate) = TestLink("http://share.example/s/link-test.zip", "http://share.example/s/other.zip");
+
+            Assert.Contains("下载测试通过", label.Text);
+            Assert.False(generate.Enabled);
         }
 
         [Fact]
