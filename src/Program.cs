@@ -40,7 +40,7 @@ namespace 下载器
                             version.ValueKind == JsonValueKind.String &&
                             version.GetString() == "downloader")
                         {
-                            DownloaderConfig config = JsonSerializer.Deserialize<DownloaderConfig>(json);
+                            DownloaderConfig config = JsonSerializer.Deserialize<DownloaderConfig>(doc.RootElement);
                             return new 下载窗口(config, Path.GetDirectoryName(configFilePath));
                         }
                     }
