@@ -30,17 +30,17 @@ namespace 下载器
         private GroupBox basicSettingsPanel;
         private Label windowTitleLabel;
         private TextBox windowTitleTextBox;
-        private Label saveFileNameLabel;
-        private TextBox saveFileNameTextBox;
+        private Label exeNameLabel;
+        private TextBox exeNameTextBox;
         private Label downloadFileNameLabel;
         private TextBox downloadFileNameTextBox;
         private Label fileExtensionLabel;
         private ComboBox fileExtensionComboBox;
         private Panel cloudRecommendPanel;
-        private Label label1;
-        private LinkLabel linkLabel1;
-        private LinkLabel linkLabel2;
-        private LinkLabel linkLabel3;
+        private Label recommendLabel;
+        private LinkLabel ilanzouLinkLabel;
+        private LinkLabel feejiiLinkLabel;
+        private LinkLabel lxownLinkLabel;
         private GroupBox imageSettingsPanel;
         private Label imagesLabel;
         private ListBox imageListBox;
@@ -52,8 +52,8 @@ namespace 下载器
         private TextBox iconPathTextBox;
         private Button browseIconBtn;
         private Button generateButton;
-        private Label label2;
-        private Label label3;
+        private Label compressionTipLabel;
+        private Label sharePasswordTipLabel;
         private Label headerTitleLabel;
 
         /// <summary>
@@ -89,7 +89,7 @@ namespace 下载器
             // 使用ComponentResourceManager加载嵌入资源中的图标
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(下载器配置窗口));
             this.headerPanel = new System.Windows.Forms.Panel();
-            this.label2 = new System.Windows.Forms.Label();
+            this.compressionTipLabel = new System.Windows.Forms.Label();
             this.headerTitleLabel = new System.Windows.Forms.Label();
             this.parseResultLabel = new System.Windows.Forms.Label();
             this.urlSettingsPanel = new System.Windows.Forms.GroupBox();
@@ -97,16 +97,16 @@ namespace 下载器
             this.downloadUrlTextBox = new System.Windows.Forms.TextBox();
             this.parseUrlButton = new System.Windows.Forms.Button();
             this.cloudRecommendPanel = new System.Windows.Forms.Panel();
-            this.label3 = new System.Windows.Forms.Label();
-            this.label1 = new System.Windows.Forms.Label();
-            this.linkLabel1 = new System.Windows.Forms.LinkLabel();
-            this.linkLabel2 = new System.Windows.Forms.LinkLabel();
-            this.linkLabel3 = new System.Windows.Forms.LinkLabel();
+            this.sharePasswordTipLabel = new System.Windows.Forms.Label();
+            this.recommendLabel = new System.Windows.Forms.Label();
+            this.ilanzouLinkLabel = new System.Windows.Forms.LinkLabel();
+            this.feejiiLinkLabel = new System.Windows.Forms.LinkLabel();
+            this.lxownLinkLabel = new System.Windows.Forms.LinkLabel();
             this.basicSettingsPanel = new System.Windows.Forms.GroupBox();
             this.windowTitleLabel = new System.Windows.Forms.Label();
             this.windowTitleTextBox = new System.Windows.Forms.TextBox();
-            this.saveFileNameLabel = new System.Windows.Forms.Label();
-            this.saveFileNameTextBox = new System.Windows.Forms.TextBox();
+            this.exeNameLabel = new System.Windows.Forms.Label();
+            this.exeNameTextBox = new System.Windows.Forms.TextBox();
             this.downloadFileNameLabel = new System.Windows.Forms.Label();
             this.downloadFileNameTextBox = new System.Windows.Forms.TextBox();
             this.fileExtensionLabel = new System.Windows.Forms.Label();
@@ -133,7 +133,7 @@ namespace 下载器
             // headerPanel
             // 
             this.headerPanel.BackColor = Color.FromArgb(63, 81, 181);
-            this.headerPanel.Controls.Add(this.label2);
+            this.headerPanel.Controls.Add(this.compressionTipLabel);
             this.headerPanel.Controls.Add(this.headerTitleLabel);
             this.headerPanel.Dock = System.Windows.Forms.DockStyle.Top;
             this.headerPanel.Location = new System.Drawing.Point(0, 0);
@@ -141,15 +141,15 @@ namespace 下载器
             this.headerPanel.Size = new System.Drawing.Size(527, 33);
             this.headerPanel.TabIndex = 0;
             // 
-            // label2
+            // compressionTipLabel
             // 
-            this.label2.ForeColor = System.Drawing.Color.Yellow;
-            this.label2.Location = new System.Drawing.Point(380, 6);
-            this.label2.Name = "label2";
-            this.label2.Size = new System.Drawing.Size(144, 23);
-            this.label2.TabIndex = 18;
-            this.label2.Text = "推荐使用7z进行文件压缩";
-            this.label2.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+            this.compressionTipLabel.ForeColor = System.Drawing.Color.Yellow;
+            this.compressionTipLabel.Location = new System.Drawing.Point(380, 6);
+            this.compressionTipLabel.Name = "compressionTipLabel";
+            this.compressionTipLabel.Size = new System.Drawing.Size(144, 23);
+            this.compressionTipLabel.TabIndex = 18;
+            this.compressionTipLabel.Text = "推荐使用7z进行文件压缩";
+            this.compressionTipLabel.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
             // 
             // headerTitleLabel
             // 
@@ -219,81 +219,81 @@ namespace 下载器
             // 
             // cloudRecommendPanel
             // 
-            this.cloudRecommendPanel.Controls.Add(this.label3);
-            this.cloudRecommendPanel.Controls.Add(this.label1);
-            this.cloudRecommendPanel.Controls.Add(this.linkLabel1);
-            this.cloudRecommendPanel.Controls.Add(this.linkLabel2);
-            this.cloudRecommendPanel.Controls.Add(this.linkLabel3);
+            this.cloudRecommendPanel.Controls.Add(this.sharePasswordTipLabel);
+            this.cloudRecommendPanel.Controls.Add(this.recommendLabel);
+            this.cloudRecommendPanel.Controls.Add(this.ilanzouLinkLabel);
+            this.cloudRecommendPanel.Controls.Add(this.feejiiLinkLabel);
+            this.cloudRecommendPanel.Controls.Add(this.lxownLinkLabel);
             this.cloudRecommendPanel.BackColor = System.Drawing.Color.FromArgb(245, 245, 245);
             this.cloudRecommendPanel.Location = new System.Drawing.Point(2, 85);
             this.cloudRecommendPanel.Name = "cloudRecommendPanel";
             this.cloudRecommendPanel.Size = new System.Drawing.Size(501, 40);
             this.cloudRecommendPanel.TabIndex = 28;
             // 
-            // label3
+            // sharePasswordTipLabel
             // 
-            this.label3.ForeColor = System.Drawing.Color.DarkGoldenrod;
-            this.label3.Location = new System.Drawing.Point(323, 9);
-            this.label3.Name = "label3";
-            this.label3.Size = new System.Drawing.Size(174, 23);
-            this.label3.TabIndex = 19;
-            this.label3.Text = "不要使用带有分享密码的连接";
-            this.label3.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+            this.sharePasswordTipLabel.ForeColor = System.Drawing.Color.DarkGoldenrod;
+            this.sharePasswordTipLabel.Location = new System.Drawing.Point(323, 9);
+            this.sharePasswordTipLabel.Name = "sharePasswordTipLabel";
+            this.sharePasswordTipLabel.Size = new System.Drawing.Size(174, 23);
+            this.sharePasswordTipLabel.TabIndex = 19;
+            this.sharePasswordTipLabel.Text = "不要使用带有分享密码的连接";
+            this.sharePasswordTipLabel.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
             // 
-            // label1
+            // recommendLabel
             // 
-            this.label1.AutoSize = true;
-            this.label1.Location = new System.Drawing.Point(5, 12);
-            this.label1.Name = "label1";
-            this.label1.Size = new System.Drawing.Size(59, 17);
-            this.label1.TabIndex = 0;
-            this.label1.Text = "推荐使用:";
+            this.recommendLabel.AutoSize = true;
+            this.recommendLabel.Location = new System.Drawing.Point(5, 12);
+            this.recommendLabel.Name = "recommendLabel";
+            this.recommendLabel.Size = new System.Drawing.Size(59, 17);
+            this.recommendLabel.TabIndex = 0;
+            this.recommendLabel.Text = "推荐使用:";
             // 
-            // linkLabel1
+            // ilanzouLinkLabel
             // 
-            this.linkLabel1.AutoSize = true;
-            this.linkLabel1.LinkBehavior = LinkBehavior.HoverUnderline;
-            this.linkLabel1.LinkColor = System.Drawing.Color.Green;
-            this.linkLabel1.Location = new System.Drawing.Point(75, 12);
-            this.linkLabel1.Name = "linkLabel1";
-            this.linkLabel1.Size = new System.Drawing.Size(80, 17);
-            this.linkLabel1.TabIndex = 1;
-            this.linkLabel1.TabStop = true;
-            this.linkLabel1.Text = "蓝奏云优享版";
-            this.linkLabel1.LinkClicked += new LinkLabelLinkClickedEventHandler(this.linkLabel1_LinkClicked);
+            this.ilanzouLinkLabel.AutoSize = true;
+            this.ilanzouLinkLabel.LinkBehavior = LinkBehavior.HoverUnderline;
+            this.ilanzouLinkLabel.LinkColor = System.Drawing.Color.Green;
+            this.ilanzouLinkLabel.Location = new System.Drawing.Point(75, 12);
+            this.ilanzouLinkLabel.Name = "ilanzouLinkLabel";
+            this.ilanzouLinkLabel.Size = new System.Drawing.Size(80, 17);
+            this.ilanzouLinkLabel.TabIndex = 1;
+            this.ilanzouLinkLabel.TabStop = true;
+            this.ilanzouLinkLabel.Text = "蓝奏云优享版";
+            this.ilanzouLinkLabel.LinkClicked += new LinkLabelLinkClickedEventHandler(this.IlanzouLinkLabel_LinkClicked);
             // 
-            // linkLabel2
+            // feejiiLinkLabel
             // 
-            this.linkLabel2.AutoSize = true;
-            this.linkLabel2.LinkBehavior = LinkBehavior.HoverUnderline;
-            this.linkLabel2.LinkColor = System.Drawing.Color.Green;
-            this.linkLabel2.Location = new System.Drawing.Point(159, 12);
-            this.linkLabel2.Name = "linkLabel2";
-            this.linkLabel2.Size = new System.Drawing.Size(68, 17);
-            this.linkLabel2.TabIndex = 3;
-            this.linkLabel2.TabStop = true;
-            this.linkLabel2.Text = "小飞机网盘";
-            this.linkLabel2.LinkClicked += new LinkLabelLinkClickedEventHandler(this.linkLabel2_LinkClicked);
+            this.feejiiLinkLabel.AutoSize = true;
+            this.feejiiLinkLabel.LinkBehavior = LinkBehavior.HoverUnderline;
+            this.feejiiLinkLabel.LinkColor = System.Drawing.Color.Green;
+            this.feejiiLinkLabel.Location = new System.Drawing.Point(159, 12);
+            this.feejiiLinkLabel.Name = "feejiiLinkLabel";
+            this.feejiiLinkLabel.Size = new System.Drawing.Size(68, 17);
+            this.feejiiLinkLabel.TabIndex = 3;
+            this.feejiiLinkLabel.TabStop = true;
+            this.feejiiLinkLabel.Text = "小飞机网盘";
+            this.feejiiLinkLabel.LinkClicked += new LinkLabelLinkClickedEventHandler(this.FeejiiLinkLabel_LinkClicked);
             // 
-            // linkLabel3
+            // lxownLinkLabel
             // 
-            this.linkLabel3.AutoSize = true;
-            this.linkLabel3.LinkBehavior = LinkBehavior.HoverUnderline;
-            this.linkLabel3.LinkColor = System.Drawing.Color.Green;
-            this.linkLabel3.Location = new System.Drawing.Point(233, 12);
-            this.linkLabel3.Name = "linkLabel3";
-            this.linkLabel3.Size = new System.Drawing.Size(56, 17);
-            this.linkLabel3.TabIndex = 4;
-            this.linkLabel3.TabStop = true;
-            this.linkLabel3.Text = "灵心云盘";
-            this.linkLabel3.LinkClicked += new LinkLabelLinkClickedEventHandler(this.linkLabel3_LinkClicked);
+            this.lxownLinkLabel.AutoSize = true;
+            this.lxownLinkLabel.LinkBehavior = LinkBehavior.HoverUnderline;
+            this.lxownLinkLabel.LinkColor = System.Drawing.Color.Green;
+            this.lxownLinkLabel.Location = new System.Drawing.Point(233, 12);
+            this.lxownLinkLabel.Name = "lxownLinkLabel";
+            this.lxownLinkLabel.Size = new System.Drawing.Size(56, 17);
+            this.lxownLinkLabel.TabIndex = 4;
+            this.lxownLinkLabel.TabStop = true;
+            this.lxownLinkLabel.Text = "灵心云盘";
+            this.lxownLinkLabel.LinkClicked += new LinkLabelLinkClickedEventHandler(this.LxownLinkLabel_LinkClicked);
             // 
             // basicSettingsPanel
             // 
             this.basicSettingsPanel.Controls.Add(this.windowTitleLabel);
             this.basicSettingsPanel.Controls.Add(this.windowTitleTextBox);
-            this.basicSettingsPanel.Controls.Add(this.saveFileNameLabel);
-            this.basicSettingsPanel.Controls.Add(this.saveFileNameTextBox);
+            this.basicSettingsPanel.Controls.Add(this.exeNameLabel);
+            this.basicSettingsPanel.Controls.Add(this.exeNameTextBox);
             this.basicSettingsPanel.Controls.Add(this.downloadFileNameLabel);
             this.basicSettingsPanel.Controls.Add(this.downloadFileNameTextBox);
             this.basicSettingsPanel.Font = new System.Drawing.Font("微软雅黑", 9F, System.Drawing.FontStyle.Bold);
@@ -322,22 +322,22 @@ namespace 下载器
             this.windowTitleTextBox.Text = "游戏客户端下载器";
             this.windowTitleTextBox.TextChanged += new System.EventHandler(this.WindowTitleTextBox_TextChanged);
             // 
-            // saveFileNameLabel
+            // exeNameLabel
             // 
-            this.saveFileNameLabel.Location = new System.Drawing.Point(263, 30);
-            this.saveFileNameLabel.Name = "saveFileNameLabel";
-            this.saveFileNameLabel.Size = new System.Drawing.Size(86, 20);
-            this.saveFileNameLabel.TabIndex = 4;
-            this.saveFileNameLabel.Text = "EXE程序名称:";
+            this.exeNameLabel.Location = new System.Drawing.Point(263, 30);
+            this.exeNameLabel.Name = "exeNameLabel";
+            this.exeNameLabel.Size = new System.Drawing.Size(86, 20);
+            this.exeNameLabel.TabIndex = 4;
+            this.exeNameLabel.Text = "EXE程序名称:";
             // 
-            // saveFileNameTextBox
+            // exeNameTextBox
             // 
-            this.saveFileNameTextBox.Location = new System.Drawing.Point(355, 27);
-            this.saveFileNameTextBox.Name = "saveFileNameTextBox";
-            this.saveFileNameTextBox.Size = new System.Drawing.Size(130, 23);
-            this.saveFileNameTextBox.TabIndex = 5;
-            this.saveFileNameTextBox.Text = "游戏下载器";
-            this.saveFileNameTextBox.TextChanged += new System.EventHandler(this.SaveFileNameTextBox_TextChanged);
+            this.exeNameTextBox.Location = new System.Drawing.Point(355, 27);
+            this.exeNameTextBox.Name = "exeNameTextBox";
+            this.exeNameTextBox.Size = new System.Drawing.Size(130, 23);
+            this.exeNameTextBox.TabIndex = 5;
+            this.exeNameTextBox.Text = "游戏下载器";
+            this.exeNameTextBox.TextChanged += new System.EventHandler(this.ExeNameTextBox_TextChanged);
             // 
             // downloadFileNameLabel
             // 
@@ -543,10 +543,10 @@ namespace 下载器
             config.WindowTitle = windowTitleTextBox.Text;
         }
 
-        private void SaveFileNameTextBox_TextChanged(object sender, EventArgs e)
+        private void ExeNameTextBox_TextChanged(object sender, EventArgs e)
         {
             // 更新EXE程序名称
-            config.ExeName = saveFileNameTextBox.Text;
+            config.ExeName = exeNameTextBox.Text;
         }
 
         private void DownloadFileNameTextBox_TextChanged(object sender, EventArgs e)
@@ -694,7 +694,7 @@ namespace 下载器
                     string outputDir = Path.Combine(folderBrowserDialog.SelectedPath, folderName);
 
                     // 复制当前配置
-                    DownloaderConfig originalConfig = new DownloaderConfig
+                    DownloaderConfig configCopy = new DownloaderConfig
                     {
                         DownloadUrl = config.DownloadUrl,
                         ImagePaths = new List<string>(config.ImagePaths),
@@ -711,25 +711,25 @@ namespace 下载器
                         // check above skips it.
                         string selectedExtension = fileExtensionComboBox.SelectedItem.ToString();
                         // 确保下载文件名包含选择的后缀
-                        if (string.IsNullOrEmpty(originalConfig.DownloadFileName))
+                        if (string.IsNullOrEmpty(configCopy.DownloadFileName))
                         {
                             // An empty name is given a base before the extension is appended, for
                             // example "downloaded_file.7z".
-                            originalConfig.DownloadFileName = "downloaded_file";
+                            configCopy.DownloadFileName = "downloaded_file";
                         }
                         // 移除可能已有的后缀
-                        if (originalConfig.DownloadFileName.EndsWith(selectedExtension))
+                        if (configCopy.DownloadFileName.EndsWith(selectedExtension))
                         {
                             // EndsWith is case-sensitive. With ".zip" selected, "game.zip" is
                             // trimmed to "game" and becomes "game.zip" again, "game.rar" becomes
                             // "game.rar.zip", and "game.ZIP" becomes "game.ZIP.zip".
-                            originalConfig.DownloadFileName = originalConfig.DownloadFileName.Substring(0, originalConfig.DownloadFileName.Length - selectedExtension.Length);
+                            configCopy.DownloadFileName = configCopy.DownloadFileName.Substring(0, configCopy.DownloadFileName.Length - selectedExtension.Length);
                         }
                         // 添加新后缀
-                        originalConfig.DownloadFileName += selectedExtension;
+                        configCopy.DownloadFileName += selectedExtension;
                     }
                     // 生成下载器
-                    DownloaderGenerator generator = new DownloaderGenerator(originalConfig);
+                    DownloaderGenerator generator = new DownloaderGenerator(configCopy);
                     bool success = generator.GenerateDownloader(outputDir);
 
                     if (success)
@@ -955,12 +955,12 @@ namespace 下载器
                         if (loadedConfig.ContainsKey("ExeName"))
                         {
                             config.ExeName = loadedConfig["ExeName"].ToString();
-                            saveFileNameTextBox.Text = config.ExeName ?? "游戏下载器";
+                            exeNameTextBox.Text = config.ExeName ?? "游戏下载器";
                         }
                         else
                         {
                             // 如果没有保存的ExeName，使用默认值
-                            saveFileNameTextBox.Text = "游戏下载器";
+                            exeNameTextBox.Text = "游戏下载器";
                         }
 
                         if (loadedConfig.ContainsKey("IconPath"))
@@ -1031,7 +1031,7 @@ namespace 下载器
                     // 新创建的配置，使用默认值
                     config = new DownloaderConfig();
                     windowTitleTextBox.Text = "游戏客户端下载器";
-                    saveFileNameTextBox.Text = "游戏下载器";
+                    exeNameTextBox.Text = "游戏下载器";
                 }
             }
             catch (Exception ex)
@@ -1040,7 +1040,7 @@ namespace 下载器
                 // 发生错误时使用默认值
                 config = new DownloaderConfig();
                 windowTitleTextBox.Text = "游戏客户端下载器";
-                saveFileNameTextBox.Text = "游戏下载器";
+                exeNameTextBox.Text = "游戏下载器";
             }
 
             // 更新图片列表显示
@@ -1329,11 +1329,11 @@ namespace 下载器
         /// it defaults to false there. Without a registered handler, Process.Start throws
         /// Win32Exception.
         /// </summary>
-        private void linkLabel1_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+        private void IlanzouLinkLabel_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             try
             {
-                linkLabel1.LinkVisited = true;
+                ilanzouLinkLabel.LinkVisited = true;
                 // 使用 ProcessStartInfo 以确保网址在浏览器中打开
                 var psi = new ProcessStartInfo
                 {
@@ -1352,11 +1352,11 @@ namespace 下载器
             }
         }
 
-        private void linkLabel2_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+        private void FeejiiLinkLabel_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             try
             {
-                linkLabel2.LinkVisited = true;
+                feejiiLinkLabel.LinkVisited = true;
                 var psi = new ProcessStartInfo
                 {
                     FileName = "https://www.feejii.com/",
@@ -1374,11 +1374,11 @@ namespace 下载器
             }
         }
 
-        private void linkLabel3_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+        private void LxownLinkLabel_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             try
             {
-                linkLabel3.LinkVisited = true;
+                lxownLinkLabel.LinkVisited = true;
                 var psi = new ProcessStartInfo
                 {
                     FileName = "https://pan.lxown.com/",

@@ -31,7 +31,7 @@ namespace 下载器.Tests
                 Assert.Equal("游戏客户端下载器", TestHelper.Find<TextBox>(form, "windowTitleTextBox").Text);
                 TestHelper.Find<TextBox>(form, "downloadUrlTextBox").Text = "http://share.example/s/game.zip";
                 TestHelper.Find<TextBox>(form, "windowTitleTextBox").Text = "我的游戏";
-                TestHelper.Find<TextBox>(form, "saveFileNameTextBox").Text = "我的下载器";
+                TestHelper.Find<TextBox>(form, "exeNameTextBox").Text = "我的下载器";
                 TestHelper.Find<TextBox>(form, "downloadFileNameTextBox").Text = "setup";
                 form.Show();
                 form.Close();
@@ -46,7 +46,7 @@ namespace 下载器.Tests
             {
                 Assert.Equal("http://share.example/s/game.zip", TestHelper.Find<TextBox>(form, "downloadUrlTextBox").Text);
                 Assert.Equal("我的游戏", TestHelper.Find<TextBox>(form, "windowTitleTextBox").Text);
-                Assert.Equal("我的下载器", TestHelper.Find<TextBox>(form, "saveFileNameTextBox").Text);
+                Assert.Equal("我的下载器", TestHelper.Find<TextBox>(form, "exeNameTextBox").Text);
                 Assert.Equal("setup", TestHelper.Find<TextBox>(form, "downloadFileNameTextBox").Text);
                 // 恢复的链接未经测试，生成按钮保持禁用
                 Assert.False(TestHelper.Find<Button>(form, "generateButton").Enabled);
