@@ -1,9 +1,3 @@
-using System.Net.Http;
-using System.Security.Cryptography;
-using System.Text.Json;
-using System.Windows.Forms;
-using System.Collections.Concurrent;
-
 namespace 下载器
 {
     // 下载状态枚举
