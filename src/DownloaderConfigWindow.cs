@@ -828,7 +828,7 @@ namespace 下载器
                         string logDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs");
                         // The log folder is mentioned only when it exists under the application
                         // base directory.
-                        string errorMessage = $"下载器生成失败！";
+                        string errorMessage = "下载器生成失败！";
 
                         // 如果日志目录存在，提示日志位置
                         if (Directory.Exists(logDir))
@@ -896,13 +896,13 @@ namespace 下载器
                     // 添加版本和日期信息
                     Version = "generator",
                     GeneratorVersion = "1.0",
-                                    Timestamp = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")
-                            };
-                            string json = JsonSerializer.Serialize(configToSave, new JsonSerializerOptions { WriteIndented = true });
-                            // 使用加密帮助类加密配置内容
-                            string encryptedJson = ConfigEncryptionHelper.EncryptConfig(json);
-                            // 保存加密后的配置到文件
-                            File.WriteAllText(configFilePath, encryptedJson);
+                    Timestamp = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")
+                };
+                string json = JsonSerializer.Serialize(configToSave, new JsonSerializerOptions { WriteIndented = true });
+                // 使用加密帮助类加密配置内容
+                string encryptedJson = ConfigEncryptionHelper.EncryptConfig(json);
+                // 保存加密后的配置到文件
+                File.WriteAllText(configFilePath, encryptedJson);
             }
             catch (Exception ex)
             {
@@ -1186,7 +1186,7 @@ namespace 下载器
             }
             catch (Exception)
             {
-                parseResultLabel.Text = $"解析失败";
+                parseResultLabel.Text = "解析失败";
                 parseResultLabel.ForeColor = System.Drawing.Color.Red;
                 testedDownloadUrl = null;
                 generateButton.Enabled = false;
@@ -1318,7 +1318,7 @@ namespace 下载器
             {
                 // Only errors outside the two inner tries reach here. They surface as a generic
                 // exception, which ParseUrlButton_Click shows as "解析失败".
-                throw new Exception($"解析失败");
+                throw new Exception("解析失败");
             }
 
             return null;
